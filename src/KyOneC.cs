@@ -37,11 +37,11 @@ namespace ObleRio
                     list.Add(new Base { Name = line.Substring(1, line.Length - 2) });
                 else if (list.Count > 0 && line.StartsWith("Connect=", StringComparison.OrdinalIgnoreCase))
                 {
-                    // Srvr="srv1c";Ref="ticaret";  və ya  File="C:\Bases\Demo";  ("" dırnağın özüdür)
+                    // Srvr="srv1c";Ref="ticaret";  və ya  File="C:\Bases\Demo";
                     var b = list[list.Count - 1];
                     var v = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                    foreach (Match m in Regex.Matches(line.Substring(8), "(\\w+)=\"((?:[^\"]|\"\")*)\""))
-                        v[m.Groups[1].Value] = m.Groups[2].Value.Replace("\"\"", "\"");
+                    foreach (Match m in Regex.Matches(line.Substring(8), "(\\w+)=\"([^\"]*)\""))
+                        v[m.Groups[1].Value] = m.Groups[2].Value;
                     if (v.ContainsKey("Srvr") && v.ContainsKey("Ref"))
                         b.Arg = "/S\"" + (b.Where = v["Srvr"] + "\\" + v["Ref"]) + "\"";
                     else if (v.ContainsKey("File"))
