@@ -39,15 +39,16 @@ namespace ObleRio
                 {
                     // Srvr="srv1c";Ref="ticaret";  və ya  File="C:\Bases\Demo";
                     var b = list[list.Count - 1];
+                    var connect = line.Substring(8);
                     var v = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                    foreach (Match m in Regex.Matches(line.Substring(8), "(\\w+)=\"([^\"]*)\""))
+                    foreach (Match m in Regex.Matches(connect, "(\\w+)=\"([^\"]*)\""))
                         v[m.Groups[1].Value] = m.Groups[2].Value;
                     if (v.ContainsKey("Srvr") && v.ContainsKey("Ref"))
                         b.Arg = "/S\"" + (b.Where = v["Srvr"] + "\\" + v["Ref"]) + "\"";
                     else if (v.ContainsKey("File"))
                         b.Arg = "/F\"" + (b.Where = v["File"]) + "\"";
                     else
-                        b.Where = line.Substring(8);
+                        b.Where = connect;
                 }
             }
             return list;
