@@ -46,10 +46,12 @@ namespace ObleRio.Tests
             File.WriteAllText(Path.Combine(_dir, "1C", "1CEStart", "ibases.v8i"), bases, new UTF8Encoding(true));
             foreach (var v in versions)
             {
-                Directory.CreateDirectory(Path.Combine(_dir, "1cv8", v, "bin"));
-                File.WriteAllText(Path.Combine(_dir, "1cv8", v, "bin", "1cv8.exe"), "");
+                Directory.CreateDirectory(Path.GetDirectoryName(Exe(v)));
+                File.WriteAllText(Exe(v), "");
             }
         }
+
+        string Exe(string version) => Path.Combine(_dir, "1cv8", version, "bin", "1cv8.exe");
 
         void Open() { _form?.Dispose(); _form = new MainForm(); _form.Show(); Application.DoEvents(); }
         static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
@@ -172,14 +174,13 @@ namespace ObleRio.Tests
         {
             Install(Bases, "8.3.24.1548");
             Open();
-            var exe = Path.Combine(_dir, "1cv8", "8.3.24.1548", "bin", "1cv8.exe");
             Field("Windows hesabı:").Text = " OFFICE\\Test ";
             Find<CheckBox>("/netonly (domen/şəbəkə hesabı)").Checked = true;
             ((ComboBox)Field("1C bazası:")).SelectedIndex = 1;
             ((ComboBox)Field("Rejim:")).SelectedIndex = 1;
             Field("Əlavə parametr:").Text = " /Lru ";
             Click(Create);
-            Assert.Equal("runas /netonly /user:OFFICE\\Test \"\\\"" + exe + "\\\" DESIGNER /F\"C:\\Bases\\Demo\" /Lru\"", Runas);
+            Assert.Equal("runas /netonly /user:OFFICE\\Test \"\\\"" + Exe("8.3.24.1548") + "\\\" DESIGNER /F\"C:\\Bases\\Demo\" /Lru\"", Runas);
             // Başqa növ qoşulma və əl ilə yazılmış platforma: formanın standart yolu və serveri; boş parametr əlavə olunmur
             ((ComboBox)Field("1C bazası:")).SelectedIndex = 2;
             ((ComboBox)Field("Platforma:")).SelectedIndex = -1;      // istifadəçi yazanda seçim olmur
@@ -196,7 +197,7 @@ namespace ObleRio.Tests
             var bin = Path.Combine(_dir, "bin");
             var log = Path.Combine(_dir, "runas.log");
             Directory.CreateDirectory(bin);
-            File.WriteAllText(Path.Combine(bin, "runas.exe"), "#!/bin/sh\nprintf '%s\\n' \"$@\" > " + log + "\n");
+            File.WriteAllText(Path.Combine(bin, "runas.exe"), "#!/bin/sh\nprintf '%s\\n' \"$@\" > " + log + ".tmp && mv " + log + ".tmp " + log + "\n");
             Process.Start("chmod", "+x " + Path.Combine(bin, "runas.exe")).WaitForExit();
             Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + _path);
             Install(Bases, "8.3.24.1548");
@@ -208,7 +209,7 @@ namespace ObleRio.Tests
             for (int i = 0; i < 100 && !File.Exists(log); i++) Thread.Sleep(100);
             var args = File.ReadAllLines(log);
             Assert.Equal("/user:tester", args[0]);
-            Assert.StartsWith("\"" + Path.Combine(_dir, "1cv8", "8.3.24.1548", "bin", "1cv8.exe") + "\" ENTERPRISE /S", args[1]);
+            Assert.StartsWith("\"" + Exe("8.3.24.1548") + "\" ENTERPRISE /S", args[1]);
 
             Environment.SetEnvironmentVariable("PATH", _dir);
             Assert.NotNull(Modal("runas başlamadı", () => Click(Create), f => f.Close()));
