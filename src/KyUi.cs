@@ -206,8 +206,8 @@ namespace ObleRio
             sep.Paint += (s, e) => {
                 // The second rectangle is drawn from 62% out to the full width, past the right
                 // edge, so the drawing is clipped to the panel.
-                e.Graphics.FillRectangle(new SolidBrush(Ky.Red), 0, 0, sep.Width * 62 / 100, 3);
-                e.Graphics.FillRectangle(new SolidBrush(Ky.Yellow), sep.Width * 62 / 100, 0, sep.Width, 3);
+                using (var red = new SolidBrush(Ky.Red)) e.Graphics.FillRectangle(red, 0, 0, sep.Width * 62 / 100, 3);
+                using (var yellow = new SolidBrush(Ky.Yellow)) e.Graphics.FillRectangle(yellow, sep.Width * 62 / 100, 0, sep.Width, 3);
             };
             col.Controls.Add(sep);
 
