@@ -180,7 +180,7 @@ namespace ObleRio.Tests
             ((ComboBox)Field("Rejim:")).SelectedIndex = 1;
             Field("Əlavə parametr:").Text = " /Lru ";
             Click(Create);
-            Assert.Equal("runas /netonly /user:OFFICE\\Test \"\\\"" + Exe("8.3.24.1548") + "\\\" DESIGNER /F\"C:\\Bases\\Demo\" /Lru\"", Runas);
+            Assert.Equal("runas /netonly /user:OFFICE\\Test \"\\\"" + Exe("8.3.24.1548") + "\\\" DESIGNER /F\\\"C:\\Bases\\Demo\\\" /Lru\"", Runas);
             // Başqa növ qoşulma və əl ilə yazılmış platforma: formanın standart yolu və serveri; boş parametr əlavə olunmur
             ((ComboBox)Field("1C bazası:")).SelectedIndex = 2;
             ((ComboBox)Field("Platforma:")).SelectedIndex = -1;      // istifadəçi yazanda seçim olmur
@@ -188,7 +188,7 @@ namespace ObleRio.Tests
             Field("Əlavə parametr:").Text = "  ";
             Find<CheckBox>("/netonly (domen/şəbəkə hesabı)").Checked = false;
             Click(Create);
-            Assert.Equal("runas /user:OFFICE\\Test \"\\\"C:\\Program Files\\1cv8\\8.3.24.1548\\bin\\1cv8.exe\\\" DESIGNER /S\"srv1c\\ticaret\"\"", Runas);
+            Assert.Equal("runas /user:OFFICE\\Test \"\\\"C:\\Program Files\\1cv8\\8.3.24.1548\\bin\\1cv8.exe\\\" DESIGNER /S\\\"srv1c\\ticaret\\\"\"", Runas);
         }
 
         [Fact]
@@ -208,8 +208,7 @@ namespace ObleRio.Tests
             Assert.StartsWith("runas başladıldı", _form.Status);
             for (int i = 0; i < 100 && !File.Exists(log); i++) Thread.Sleep(100);
             var args = File.ReadAllLines(log);
-            Assert.Equal("/user:tester", args[0]);
-            Assert.StartsWith("\"" + Exe("8.3.24.1548") + "\" ENTERPRISE /S", args[1]);
+            Assert.Equal(new[] { "/user:tester", "\"" + Exe("8.3.24.1548") + "\" ENTERPRISE /S\"srv2\\anbar\"" }, args);   // bazanın dırnaqları proqram arqumentini bölmür
 
             Environment.SetEnvironmentVariable("PATH", _dir);
             Assert.NotNull(Modal("runas başlamadı", () => Click(Create), f => f.Close()));
