@@ -86,8 +86,8 @@ namespace ObleRio.BasqaIstifadeciBaslat
             string exe = Exe();
             string user = _user.Text.Trim();
             // Extra parameters are added only when they are non-blank after trimming, so no
-            // trailing space is left behind. The quotes of the base argument are escaped, so they
-            // do not end the outer quoted program argument early.
+            // trailing space is left behind. Quotes in the base argument and the extra parameters
+            // are escaped, so they do not end the outer quoted program argument early.
             string mode = ((_mode.SelectedIndex == 1 ? "DESIGNER" : "ENTERPRISE") + " " + BaseArg() + (_extra.Text.Trim().Length > 0 ? " " + _extra.Text.Trim() : "")).Replace("\"", "\\\"");
             // The executable path is wrapped in escaped quotes inside the outer quotes, so runas
             // gets a single program argument even when the path has spaces, such as "Program
