@@ -56,8 +56,8 @@ namespace ObleRio
                 // always fill the full width. For example, a width of 1000 gives 620 red and 380
                 // yellow.
                 int redW = stripe.Width * 62 / 100;
-                using (var r = new SolidBrush(Ky.Red)) e.Graphics.FillRectangle(r, 0, 0, redW, 4);
-                using (var y2 = new SolidBrush(Ky.Yellow)) e.Graphics.FillRectangle(y2, redW, 0, stripe.Width - redW, 4);
+                using (var red = new SolidBrush(Ky.Red)) e.Graphics.FillRectangle(red, 0, 0, redW, 4);
+                using (var yellow = new SolidBrush(Ky.Yellow)) e.Graphics.FillRectangle(yellow, redW, 0, stripe.Width - redW, 4);
             };
             // The stripe is invalidated on resize because its split depends on the width, and a
             // plain resize would not repaint the part that already existed.
