@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
@@ -93,10 +94,10 @@ namespace ObleRio
             KeyDown += (s, e) => { if (e.KeyCode == Keys.F1) { ShowAbout(); e.Handled = true; } };
 
             // Ekran görüntüsü: --kyshot=path.png
-            var shot = System.Linq.Enumerable.FirstOrDefault(Environment.GetCommandLineArgs(), a => a.StartsWith("--kyshot="));
+            var shot = Environment.GetCommandLineArgs().FirstOrDefault(a => a.StartsWith("--kyshot="));
             if (shot != null)
             {
-                bool about = System.Linq.Enumerable.Contains(Environment.GetCommandLineArgs(), "--kyabout");
+                bool about = Environment.GetCommandLineArgs().Contains("--kyabout");
                 Shown += async (s, e) => {
                     // The delays are fixed waits rather than signals. The first lets the form
                     // finish loading before sample data is set, and the second lets that data
