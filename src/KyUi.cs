@@ -109,7 +109,7 @@ namespace ObleRio
                     await System.Threading.Tasks.Task.Delay(1500);     // köçürmə/nəticə yüklənsin
                     // A form opened through ShowCentered becomes the capture target; otherwise the
                     // main window is captured.
-                    var target = ShotTarget ?? (Form)this;
+                    var target = ShotTarget ?? this;
                     // With --kyabout the About box is shown non-modally, because ShowDialog would
                     // block this handler before the capture runs.
                     if (about) {
