@@ -194,7 +194,7 @@ namespace ObleRio
                 AutoSizeMode = AutoSizeMode.GrowAndShrink, WrapContents = false, Margin = new Padding(0) };
             // MaximumSize with height 0 caps the width and lets AutoSize wrap the text onto more
             // lines instead of widening the dialog.
-            Label L(string t, Font p, Color c, int w, Padding m) => new Label { Text = t, Font = p, ForeColor = c,
+            Label L(string t, Font font, Color c, int w, Padding m) => new Label { Text = t, Font = font, ForeColor = c,
                 AutoSize = true, MaximumSize = new Size(w, 0), Margin = m };
             textCol.Controls.Add(L(app, Ky.TitleFont, Ky.Dark, 424, new Padding(0, 4, 0, 2)));
             textCol.Controls.Add(L("Versiya " + Ky.Version + " · pulsuz tətbiq", Ky.SubFont, Ky.Gray, 424, new Padding(2, 0, 0, 10)));
@@ -219,9 +219,9 @@ namespace ObleRio
 
             var buttons = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, Size = new Size(640, 40), Margin = new Padding(0) };
             var close = Ky.Btn("Bağla", false, (s, e) => Close());
-            var ok = Ky.Btn("tools.example saytına keç", true, (s, e) => Ky.OpenUrl("https://tools.example"));
+            var site = Ky.Btn("tools.example saytına keç", true, (s, e) => Ky.OpenUrl("https://tools.example"));
             buttons.Controls.Add(close);
-            buttons.Controls.Add(ok);
+            buttons.Controls.Add(site);
             col.Controls.Add(buttons);
 
             // Both Enter and Esc close the dialog; the website button responds only to a click.
